@@ -90,7 +90,7 @@ public class GameManager : MonoBehaviour
 		countEnemy++;
 		// The player wins only after the last wave is cleared.
 		if (countEnemy >= countOriEn) {
-			if (countmap > countOriMap) {
+			if (countmap >= countOriMap) {
 				PlayerControl.Instance.winevent ();
 			} else {
 				Go ();
