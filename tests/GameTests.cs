@@ -200,8 +200,10 @@ public class GameTests {
         Assert.Single(Object.FindObjectsOfType<ChangeHp>());
         Play("wait 61");
         Assert.Empty(Object.FindObjectsOfType<ChangeHp>());
+        Kill(melee);
+        float hp = Hp;
         Enemy(x - 5, 2);
-        Until(() => Object.FindObjectsOfType<BoxCollider2D>().Any(b => b.gameObject.tag == "bulletEnemy"));
+        Until(() => Hp < hp);
         var dying = Enumerable.Range(0, 20).Select(i => Enemy(x - 4, 1)).ToList();
         Play("wait 1");
         dying.ForEach(Kill);
