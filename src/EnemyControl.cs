@@ -202,6 +202,7 @@ public class EnemyControl : MonoBehaviour
 	}
 	void des ()
 	{
+		Destroy (_changehp.gameObject);
 		Destroy (gameObject);
 	}
 	//sau don danh
