@@ -128,10 +128,10 @@ public class EnemyControl : MonoBehaviour
 				Instantiate (effhit, hitl.point, transform.rotation);
 			}
 		} else {
-			GameObject _bl = Instantiate (bl, checkPos.position, Quaternion.identity)as GameObject;
+			GameObject bullet = Instantiate (bl, checkPos.position, Quaternion.identity);
 			// transform.right flips with the 180° yaw, so the shot travels the way the enemy
 			// faces.
-			_bl.GetComponent<Rigidbody2D> ().velocity = transform.right * 5;
+			bullet.GetComponent<Rigidbody2D> ().velocity = transform.right * 5;
 		}
 	}
 	//tấn công

@@ -54,11 +54,11 @@ public class GameManager : MonoBehaviour
 		// example, "2,3,5" means two waves of 3 and 5.
 		if (countmap <= countOriMap) {
 			TextAsset bindata = Resources.Load ("map" + mapindex) as TextAsset;
-			string[] words = (bindata.text.Split (new System.Char[]{','}));
-			countOriMap = System.Convert.ToInt32 (words [0].ToString ());
+			string[] words = bindata.text.Split (',');
+			countOriMap = System.Convert.ToInt32 (words [0]);
 			countEnemy = 0;
 			countmap++;
-			countOriEn = System.Convert.ToInt32 (words [countmap].ToString ());
+			countOriEn = System.Convert.ToInt32 (words [countmap]);
 			StartCoroutine (SpawnEnemny ());
 		} else {
 		}

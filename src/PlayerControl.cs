@@ -181,7 +181,7 @@ public class PlayerControl : MonoBehaviour
     {
         // Casts from Ori toward Tar over exactly their distance and tests only layer 8; of those
         // hits, only colliders tagged "enemy" take damage.
-        RaycastHit2D[] rays = Physics2D.RaycastAll(Ori.position, Tar.position - Ori.transform.position, (Vector3.Distance(Tar.position, Ori.position)), 1 << 8);
+        RaycastHit2D[] rays = Physics2D.RaycastAll(Ori.position, Tar.position - Ori.position, Vector3.Distance(Tar.position, Ori.position), 1 << 8);
         if (rays.Length > 0)
         {
             for (int i = 0; i < rays.Length; i++)
@@ -189,7 +189,7 @@ public class PlayerControl : MonoBehaviour
                 if (rays[i].collider.gameObject.tag == "enemy")
                 {
                     rays[i].collider.gameObject.GetComponent<EnemyControl>().hit();
-                    GameObject temp = Instantiate(effHit, rays[i].collider.transform.position, this.transform.rotation) as GameObject;
+                    Instantiate(effHit, rays[i].collider.transform.position, this.transform.rotation);
 
                 }
             }
@@ -208,7 +208,7 @@ public class PlayerControl : MonoBehaviour
                 {
                     cols[i].gameObject.GetComponent<EnemyControl>().hit();
                     cols[i].gameObject.GetComponent<EnemyControl>().hit();
-                    GameObject temp = Instantiate(effHit, cols[i].transform.position, this.transform.rotation) as GameObject;
+                    Instantiate(effHit, cols[i].transform.position, this.transform.rotation);
                 }
             }
         }
@@ -392,14 +392,14 @@ public class PlayerControl : MonoBehaviour
                 this.countItem = 10;
             }
             this._barMana.updateBar(this.countItem / 10);
-            GameObject temp = Instantiate(this.effItem, col.transform.position, Quaternion.identity) as GameObject;
+            Instantiate(this.effItem, col.transform.position, Quaternion.identity);
             PlaySound("mauttt");
         }
         if (col.gameObject.tag == "bulletEnemy")
         {
             Destroy(col.gameObject);
             this.hit();
-            GameObject temp = Instantiate(this.effBulletEn, col.transform.position, Quaternion.identity) as GameObject;
+            Instantiate(this.effBulletEn, col.transform.position, Quaternion.identity);
         }
 
     }
@@ -467,7 +467,7 @@ public class PlayerControl : MonoBehaviour
             {
                 resultCallback = (result) =>
                 {
-                    if (result.ToString() == "Finished")
+                    if (result == ShowResult.Finished)
                     {
                         Time.timeScale = 1;
                         this.hs.SetActive(false);
