@@ -60,7 +60,6 @@ public class GameManager : MonoBehaviour
 			countmap++;
 			countOriEn = System.Convert.ToInt32 (words [countmap]);
 			StartCoroutine (SpawnEnemny ());
-		} else {
 		}
 	}
 
@@ -70,12 +69,12 @@ public class GameManager : MonoBehaviour
 	IEnumerator SpawnEnemny ()
 	{
 		for (int i = 0; i < countOriEn; i++) {
-			yield return new WaitForSeconds (UnityEngine.Random.Range (0.2f, 1f));
+			yield return new WaitForSeconds (Random.Range (0.2f, 1f));
 			GameObject e = Instantiate (Ene);
 		
-			e.transform.position = posSpawn [UnityEngine.Random.Range (0, 2)].position;
+			e.transform.position = posSpawn [Random.Range (0, 2)].position;
 			// Range(1,8) yields 1–7, so 5 in 7 spawns are melee.
-			if (UnityEngine.Random.Range (1, 8) < 6) {
+			if (Random.Range (1, 8) < 6) {
 				e.GetComponent<EnemyControl> ().index = 1;
 				e.GetComponent<EnemyControl> ().hp += mapindex;
 			} else {

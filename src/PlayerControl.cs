@@ -137,7 +137,6 @@ public class PlayerControl : MonoBehaviour
     {
         Time.timeScale = 1;
         this.pause.SetActive(false);
-        return;
     }
     public void home()
     {
@@ -438,8 +437,6 @@ public class PlayerControl : MonoBehaviour
             }
             this.lose.SetActive(true);
             interAdControl.loadAndShowAds("game_over");
-
-            return;
         }
     }
     public void closeHs()
@@ -447,7 +444,6 @@ public class PlayerControl : MonoBehaviour
         this.hs.SetActive(false);
         this.lose.SetActive(true);
         interAdControl.loadAndShowAds("game_over");
-        return;
     }
     public void winevent()
     {
