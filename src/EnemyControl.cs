@@ -27,9 +27,9 @@ public class EnemyControl : MonoBehaviour
 	public Transform checkPos;
 	void Start ()
 	{
-		GameObject tg = NGUITools.AddChild (GameManager.Instance.uiroot, hpbar);
-		_changehp = tg.GetComponent<ChangeHp> ();
-		tg.SetActive (false);
+		GameObject bar = NGUITools.AddChild (GameManager.Instance.uiroot, hpbar);
+		_changehp = bar.GetComponent<ChangeHp> ();
+		bar.SetActive (false);
 		// Start runs after the spawner has added the map bonus to hp, so _hp begins from the
 		// raised value.
 		if (index == 1) {
@@ -122,10 +122,10 @@ public class EnemyControl : MonoBehaviour
 	{
 		if (index == 1) {
 			// The ray spans exactly to checkPos and only hits layer 9.
-			RaycastHit2D hitl = Physics2D.Raycast (transform.position, checkPos.position - transform.position, Vector3.Distance (transform.position, checkPos.position), 1 << 9);
-			if (hitl.collider != null) {
+			RaycastHit2D hitInfo = Physics2D.Raycast (transform.position, checkPos.position - transform.position, Vector3.Distance (transform.position, checkPos.position), 1 << 9);
+			if (hitInfo.collider != null) {
 				PlayerControl.Instance.hit ();
-				Instantiate (effhit, hitl.point, transform.rotation);
+				Instantiate (effhit, hitInfo.point, transform.rotation);
 			}
 		} else {
 			GameObject bullet = Instantiate (bl, checkPos.position, Quaternion.identity);

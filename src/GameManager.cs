@@ -53,20 +53,20 @@ public class GameManager : MonoBehaviour
 		// Map text: words[0] is the wave count, and words[n] is the enemy count of wave n. For
 		// example, "2,3,5" means two waves of 3 and 5.
 		if (countmap <= countOriMap) {
-			TextAsset bindata = Resources.Load ("map" + mapindex) as TextAsset;
-			string[] words = bindata.text.Split (',');
+			TextAsset mapText = Resources.Load ("map" + mapindex) as TextAsset;
+			string[] words = mapText.text.Split (',');
 			countOriMap = System.Convert.ToInt32 (words [0]);
 			countEnemy = 0;
 			countmap++;
 			countOriEn = System.Convert.ToInt32 (words [countmap]);
-			StartCoroutine (SpawnEnemny ());
+			StartCoroutine (SpawnEnemy ());
 		}
 	}
 
 	public Transform[] posSpawn;
 	public GameObject Ene;
 
-	IEnumerator SpawnEnemny ()
+	IEnumerator SpawnEnemy ()
 	{
 		for (int i = 0; i < countOriEn; i++) {
 			yield return new WaitForSeconds (Random.Range (0.2f, 1f));

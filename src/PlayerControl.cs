@@ -23,7 +23,7 @@ public class PlayerControl : MonoBehaviour
     public Transform posSkill; //dat bom vao pos nay
     private bool isMoveLeft, isMoveRight, isJump, isAttack;
     private int countAttack;
-    private float countItem;
+    private float mana;
     public bool isLockCam;
     public GameObject lose;
     public GameObject win;
@@ -46,7 +46,7 @@ public class PlayerControl : MonoBehaviour
         this.countAttack = 1;
         this.counths = 0;
         // Mana starts full at 10, the same maximum the item pickup enforces.
-        this.countItem = 10.0f;
+        this.mana = 10.0f;
 
 
         bannerAd = new BannerAdControl();
@@ -307,11 +307,11 @@ public class PlayerControl : MonoBehaviour
     {
         if (this.playerState == PlayerState.idle || this.playerState == PlayerState.run)
         {
-            if (!this.isJump && this.countItem >= 3)
+            if (!this.isJump && this.mana >= 3)
             {
                 this.playerState = PlayerState.skill;
-                this.countItem -= 3;
-                this._barMana.updateBar(this.countItem / 10);
+                this.mana -= 3;
+                this._barMana.updateBar(this.mana / 10);
 
                 this._ani.Play("skill", 0, 0);
 
@@ -385,12 +385,12 @@ public class PlayerControl : MonoBehaviour
         if (col.gameObject.tag == "item")
         {
             Destroy(col.gameObject);
-            this.countItem += 1;
-            if (this.countItem > 10)
+            this.mana += 1;
+            if (this.mana > 10)
             {
-                this.countItem = 10;
+                this.mana = 10;
             }
-            this._barMana.updateBar(this.countItem / 10);
+            this._barMana.updateBar(this.mana / 10);
             Instantiate(this.effItem, col.transform.position, Quaternion.identity);
             PlaySound("mauttt");
         }
